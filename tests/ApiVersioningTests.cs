@@ -16,14 +16,22 @@ public class ApiVersioningTests
     private static readonly DateTime Sunset = new(2027, 6, 30, 0, 0, 0, DateTimeKind.Utc);
 
     /// <summary>
-    /// A web app as a user joins the library: every other path answers with the resolved ApiVersionContext.
+    /// A web app as a user joins the library, with AddObreNoApiVersioning() when configure is null:
+    /// every other path answers with the resolved ApiVersionContext.
     /// </summary>
     private static async Task<(HttpClient Client, WebApplication App)> StartAsync(
-        Action<IServiceCollection> addVersioning, Action<WebApplication>? map = null)
+        Action<ApiVersioningBuilder>? configure, Action<WebApplication>? map = null)
     {
         var builder = WebApplication.CreateBuilder();
         builder.WebHost.UseTestServer();
-        addVersioning(builder.Services);
+        if (configure is null)
+        {
+            builder.Services.AddObreNoApiVersioning();
+        }
+        else
+        {
+            builder.Services.AddObreNoApiVersioning(configure);
+        }
         var app = builder.Build();
         app.UseObreNoApiVersioning();
         app.MapGet("/{**path}", (ApiVersionContext context) => context.ToString());
@@ -34,7 +42,7 @@ public class ApiVersioningTests
 
     private static async Task<string> GetAsync(Action<ApiVersioningBuilder> configure, string url, string? header = null)
     {
-        var (client, _) = await StartAsync(s => s.AddObreNoApiVersioning(configure));
+        var (client, _) = await StartAsync(configure);
         if (header is not null)
         {
             client.DefaultRequestHeaders.Add("X-API-Version", header);
@@ -63,7 +71,7 @@ public class ApiVersioningTests
     [Fact]
     public async Task DefaultRegistration_PutsUrlPathBeforeHeader()
     {
-        var (client, _) = await StartAsync(s => s.AddObreNoApiVersioning());
+        var (client, _) = await StartAsync(null);
         client.DefaultRequestHeaders.Add("X-API-Version", "3");
 
         Assert.Equal("API Version=2.0 (Source=UrlPath)", await client.GetStringAsync("/api/v2/users"));
@@ -86,7 +94,7 @@ public class ApiVersioningTests
         Assert.Equal("API Version=3.0 (Source=Default)",
             await GetAsync(b => b.UseHeader().SetDefaultVersion(new ApiVersion(3)), "/users"));
 
-        var (client, _) = await StartAsync(s => s.AddObreNoApiVersioning(b => b.UseHeader().AssumeDefaultVersion(false)));
+        var (client, _) = await StartAsync(b => b.UseHeader().AssumeDefaultVersion(false));
         var response = await client.GetAsync("/users");
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
@@ -99,7 +107,7 @@ public class ApiVersioningTests
     [InlineData(false)]
     public async Task Reporting_WritesTheResolvedVersionUnlessTurnedOff(bool report)
     {
-        var (client, _) = await StartAsync(s => s.AddObreNoApiVersioning(b => b.UseUrlPath().ReportApiVersion(report)));
+        var (client, _) = await StartAsync(b => b.UseUrlPath().ReportApiVersion(report));
         var response = await client.GetAsync("/api/v2/users");
 
         Assert.Equal(report ? "2.0" : null, response.Headers.TryGetValues("X-API-Version", out var v) ? v.Single() : null);
@@ -108,7 +116,7 @@ public class ApiVersioningTests
     [Fact]
     public async Task DeprecatedVersion_IsMarkedUntilUndeprecated()
     {
-        var (client, app) = await StartAsync(s => s.AddObreNoApiVersioning(b => b.UseUrlPath()));
+        var (client, app) = await StartAsync(b => b.UseUrlPath());
         var policy = app.Services.GetRequiredService<ApiVersionDeprecationPolicy>();
         policy.Deprecate(new ApiVersion(1), Sunset);
 
@@ -136,7 +144,7 @@ public class ApiVersioningTests
     [InlineData("/open?api-version=99", HttpStatusCode.OK, "no upper bound")]
     public async Task RequireApiVersion_AllowsAnInclusiveRange(string url, HttpStatusCode status, string expected)
     {
-        var (client, _) = await StartAsync(s => s.AddObreNoApiVersioning(b => b.UseQueryString()), app =>
+        var (client, _) = await StartAsync(b => b.UseQueryString(), app =>
         {
             app.MapGet("/range", () => "in range").RequireApiVersion(new ApiVersion(2), new ApiVersion(3));
             app.MapGet("/open", () => "no upper bound").RequireApiVersion(new ApiVersion(2));
@@ -150,7 +158,7 @@ public class ApiVersioningTests
     [Fact]
     public async Task DeprecatedEndpoint_IsMarkedWithItsSunset()
     {
-        var (client, _) = await StartAsync(s => s.AddObreNoApiVersioning(b => b.UseUrlPath()),
+        var (client, _) = await StartAsync(b => b.UseUrlPath(),
             app => app.MapGet("/legacy", () => "legacy").Deprecated(Sunset));
         var response = await client.GetAsync("/legacy");
 
