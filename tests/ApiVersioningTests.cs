@@ -119,12 +119,15 @@ public class ApiVersioningTests
         var (client, app) = await StartAsync(b => b.UseUrlPath());
         var policy = app.Services.GetRequiredService<ApiVersionDeprecationPolicy>();
         policy.Deprecate(new ApiVersion(1), Sunset);
+        policy.Deprecate(new ApiVersion(3), Sunset.ToLocalTime());
 
         var deprecated = await client.GetAsync("/api/v1/users");
         var current = await client.GetAsync("/api/v2/users");
+        var deprecatedInLocalTime = await client.GetAsync("/api/v3/users");
 
         Assert.Equal("1.0", deprecated.Headers.GetValues("API-Deprecated-Version").Single());
         Assert.Equal("Wed, 30 Jun 2027 00:00:00 GMT", deprecated.Headers.GetValues("Sunset").Single());
+        Assert.Equal("Wed, 30 Jun 2027 00:00:00 GMT", deprecatedInLocalTime.Headers.GetValues("Sunset").Single());
         Assert.False(current.Headers.Contains("API-Deprecated-Version"));
         Assert.Equal(Sunset, policy.GetDeprecatedVersions()[new ApiVersion(1)]);
 
@@ -133,7 +136,7 @@ public class ApiVersioningTests
 
         Assert.False(undeprecated.Headers.Contains("API-Deprecated-Version"));
         Assert.False(undeprecated.Headers.Contains("Sunset"));
-        Assert.Empty(policy.GetDeprecatedVersions());
+        Assert.Single(policy.GetDeprecatedVersions());
     }
 
     [Theory]
@@ -159,11 +162,17 @@ public class ApiVersioningTests
     public async Task DeprecatedEndpoint_IsMarkedWithItsSunset()
     {
         var (client, _) = await StartAsync(b => b.UseUrlPath(),
-            app => app.MapGet("/legacy", () => "legacy").Deprecated(Sunset));
+            app =>
+            {
+                app.MapGet("/legacy", () => "legacy").Deprecated(Sunset);
+                app.MapGet("/legacy-local", () => "legacy").Deprecated(Sunset.ToLocalTime());
+            });
         var response = await client.GetAsync("/legacy");
+        var local = await client.GetAsync("/legacy-local");
 
         Assert.Equal("true", response.Headers.GetValues("API-Deprecated-Endpoint").Single());
         Assert.Equal("Wed, 30 Jun 2027 00:00:00 GMT", response.Headers.GetValues("Sunset").Single());
+        Assert.Equal("Wed, 30 Jun 2027 00:00:00 GMT", local.Headers.GetValues("Sunset").Single());
     }
 
     [Fact]

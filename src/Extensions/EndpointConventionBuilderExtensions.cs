@@ -37,9 +37,9 @@ public static class EndpointConventionBuilderExtensions
             httpContext.Response.Headers.Append("API-Deprecated-Endpoint", "true");
             if (sunsetDate.HasValue)
             {
-                // "R" gives RFC 1123 format, and the DateTime is formatted as given without being
-                // converted to UTC.
-                httpContext.Response.Headers.Append("Sunset", sunsetDate.Value.ToString("R"));
+                // "R" gives RFC 1123 format, which labels the time GMT, so the DateTime is converted
+                // to UTC first (an unspecified kind counts as local time).
+                httpContext.Response.Headers.Append("Sunset", sunsetDate.Value.ToUniversalTime().ToString("R"));
             }
             return await next(context);
         });

@@ -95,7 +95,7 @@ public class ApiVersionMiddleware
             context.Response.Headers.Append("API-Deprecated-Version", resolvedVersion.Value.ToString());
             if (sunsetDate.HasValue)
             {
-                context.Response.Headers.Append("Sunset", sunsetDate.Value.ToString("R"));
+                context.Response.Headers.Append("Sunset", sunsetDate.Value.ToUniversalTime().ToString("R"));
             }
             _logger.LogWarning("请求使用了已弃用的 API 版本: {Version}, Sunset={Sunset}",
                 resolvedVersion, sunsetDate);
