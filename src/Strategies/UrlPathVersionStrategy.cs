@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using ObreNo.ApiVersioning.Abstractions;
 using ObreNo.Core;
 
@@ -22,7 +23,7 @@ public class UrlPathVersionStrategy : IApiVersionStrategy
     public UrlPathVersionStrategy(string pathPrefix = "api/v", ILogger<UrlPathVersionStrategy>? logger = null)
     {
         _pathPrefix = pathPrefix;
-        _logger = logger ?? NullLogger.Instance;
+        _logger = logger ?? NullLogger<UrlPathVersionStrategy>.Instance;
     }
 
     /// <summary>
@@ -70,16 +71,5 @@ public class UrlPathVersionStrategy : IApiVersionStrategy
         // An unparseable segment returns null without logging, unlike the header and query
         // strategies.
         return Task.FromResult<ApiVersion?>(null);
-    }
-
-    /// <summary>
-    /// Lets the strategy be built without DI, as the builder does, so no log output is written.
-    /// </summary>
-    private class NullLogger : ILogger<UrlPathVersionStrategy>
-    {
-        public static readonly NullLogger Instance = new();
-        public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
-        public bool IsEnabled(LogLevel logLevel) => false;
-        public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter) { }
     }
 }
